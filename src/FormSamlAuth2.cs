@@ -448,7 +448,7 @@ namespace PelvoVo
                     e.Action = CoreWebView2ServerCertificateErrorAction.Cancel;
                     ExitApp(Program.FCT_AUTH_INVALID_CERT_DENIED);
                     break;
-                case Program.InvalidCertAction.Notify:
+                case Program.InvalidCertAction.Warn:
                 default:
                     if (IgnoredCertsContains(ServerCertHash))
                     {
