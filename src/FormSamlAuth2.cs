@@ -320,7 +320,9 @@ namespace PelvoVo
                     {
                         int dataBufLength = BitConverter.ToInt16(headerBuf, 0);
                         stream.Read(protectedData, 0, dataBufLength);
-                        data = System.Text.Encoding.Unicode.GetString(System.Security.Cryptography.ProtectedData.Unprotect(protectedData, null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+                        byte[] record = new byte[dataBufLength];
+                        Array.Copy(protectedData, record, dataBufLength);
+                        data = System.Text.Encoding.Unicode.GetString(System.Security.Cryptography.ProtectedData.Unprotect(record, null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
                         if (data.Equals(cert))
                         {
                             return true;

@@ -100,11 +100,10 @@ namespace PelvoVo
         }
 
         /// <summary>
-        /// Runs as async void, so the caller continues at the first await and cannot observe
-        /// completion or exceptions; WebView2Availability is set only once the environment creation
-        /// finishes.
+        /// WebView2Availability is set once the environment creation finishes; Main waits for the
+        /// returned task.
         /// </summary>
-        private static async void CheckWebView2Availability()
+        private static async System.Threading.Tasks.Task CheckWebView2Availability()
         {
             try
             {
@@ -430,9 +429,13 @@ namespace PelvoVo
                 }
                 else
                 {
-                    // CheckWebView2Availability returns at its first await, so the flag read on
-                    // the next line can still be false even when WebView2 is installed.
-                    CheckWebView2Availability();
+                    // Keep processing this thread's messages while WebView2 creates its environment.
+                    var check = CheckWebView2Availability();
+                    while (!check.IsCompleted)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
+                    }
                     if (WebView2Availability)
                     {
                         // DPI awareness is set only for the WebView2 path, before its window is

@@ -1,0 +1,46 @@
+// Stand-in for the WebView2 WinForms control (Microsoft.Web.WebView2.WinForms): it hosts the
+// stand-in CoreWebView2 (Core.cs) and shows the loaded page's text, read-only.
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.Web.WebView2.Core;
+
+namespace Microsoft.Web.WebView2.WinForms
+{
+    public class WebView2 : Control
+    {
+        private readonly TextBox pageText = new TextBox { Multiline = true, AutoSize = false, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
+
+        public WebView2()
+        {
+            Controls.Add(pageText);
+        }
+
+        protected override void OnSizeChanged(EventArgs e)
+        {
+            base.OnSizeChanged(e);
+            pageText.Size = ClientSize;
+        }
+
+        public event EventHandler<CoreWebView2InitializationCompletedEventArgs> CoreWebView2InitializationCompleted;
+
+        public CoreWebView2 CoreWebView2 { get; private set; }
+
+        public Task EnsureCoreWebView2Async(CoreWebView2Environment environment = null)
+        {
+            var ui = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+            var done = new TaskCompletionSource<bool>();
+            ui.Post(_ =>
+            {
+                if (CoreWebView2 == null)
+                {
+                    CoreWebView2 = new CoreWebView2(environment ?? CoreWebView2Environment.CreateAsync().Result, ui, text => pageText.Text = text);
+                    CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(true));
+                }
+                done.SetResult(true);
+            }, null);
+            return done.Task;
+        }
+    }
+}
