@@ -270,6 +270,23 @@ namespace PelvoVo
 
         private void CheckZtnaAuthDone(string urlString)
         {
+            if (urlString == Program.Url)
+            {
+                string cookies = webBrowserAuth.Document?.Cookie ?? string.Empty;
+                foreach (string cookie in cookies.Split(';'))
+                {
+                    string[] pair = cookie.Trim().Split(new[] { '=' }, 2);
+                    if (pair.Length == 2 && pair[0].Contains("FTNT-EP") && !string.IsNullOrEmpty(pair[1]))
+                    {
+                        Log.Write("-----ZTNA SAML is Completed -----");
+                        string samlResult = pair[0] + "=" + pair[1];
+                        Program.WriteResult(samlResult);
+                        Log.Write("Program.FCT_AUTH_SUCCEED SAMLResponse Length:{0}", samlResult.Length);
+                        ExitApp(Program.FCT_AUTH_SUCCEED);
+                        return;
+                    }
+                }
+            }
         }
 
         private void CheckSslVpnAuthDone(string urlString)
