@@ -23,6 +23,8 @@ namespace PelvoVo
         private string SamlIpsecVpnResponse = string.Empty;
         private string SamlZtnaResponse = string.Empty;
         private string CertCachePath = string.Empty;
+        private string PendingCertHash = string.Empty;
+        private string PendingCertUrl = string.Empty;
 
         /// <summary>
         /// Constructor de la clase
@@ -401,6 +403,13 @@ namespace PelvoVo
             string url = cw.Source.ToString();
             Log.Write("CoreWebViewAuth_NavigationCompleted Url={0}", url);
 
+            // The user went on past the browser's warning for this certificate: trust it from now on
+            if (e.IsSuccess && url == PendingCertUrl)
+            {
+                AddIgnoredCert(PendingCertHash);
+                PendingCertUrl = string.Empty;
+            }
+
             if (!ReportingCertificateError)
             {
                 // Process SAML IPSEC VPN authentication if URL is /remote/saml/login
@@ -459,7 +468,8 @@ namespace PelvoVo
                     else
                     {
                         ReportingCertificateError = true;
-                        AddIgnoredCert(ServerCertHash);
+                        PendingCertHash = ServerCertHash;
+                        PendingCertUrl = e.RequestUri;
                         e.Action = CoreWebView2ServerCertificateErrorAction.Default;
                         Restartimer(ShowWindowTimer, 1000);
                     }

@@ -2,6 +2,7 @@
 // hosts; the real package is used on Windows. A browser with no script engine and no page
 // rendering: it loads pages over HTTP(S) with its own cookie store, follows redirects, submits a
 // page's form when its body's onload does, and raises the events FormSamlAuth2 uses on the UI thread.
+// A certificate refused with the Default action gets a warning page from which the user may go on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -182,11 +183,12 @@ namespace Microsoft.Web.WebView2.Core
     public class CoreWebView2
     {
         private readonly SynchronizationContext ui;
-        private readonly Action<string> showText;
+        private readonly Action<string, Action> showText;
         private bool filterAdded;
+        private string refusedCertificate;
         private string html = string.Empty;
 
-        internal CoreWebView2(CoreWebView2Environment environment, SynchronizationContext ui, Action<string> showText)
+        internal CoreWebView2(CoreWebView2Environment environment, SynchronizationContext ui, Action<string, Action> showText)
         {
             Environment = environment;
             CookieManager = new CoreWebView2CookieManager(environment);
@@ -272,7 +274,14 @@ namespace Microsoft.Web.WebView2.Core
             }
             catch (Exception)
             {
-                ui.Send(_ => NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false)), null);
+                string refused = refusedCertificate;
+                refusedCertificate = null;
+                ui.Send(_ =>
+                {
+                    if (refused != null)
+                        ShowCertificateWarning(request, refused);
+                    NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(false));
+                }, null);
             }
         }
 
@@ -320,6 +329,8 @@ namespace Microsoft.Web.WebView2.Core
                 : CoreWebView2WebErrorStatus.CertificateIsInvalid;
             var args = new CoreWebView2ServerCertificateErrorDetectedEventArgs(status, uri.ToString(), new CoreWebView2Certificate(certificate));
             ui.Send(_ => ServerCertificateErrorDetected?.Invoke(this, args), null);
+            if (args.Action == CoreWebView2ServerCertificateErrorAction.Default)
+                refusedCertificate = hash;
             if (args.Action != CoreWebView2ServerCertificateErrorAction.AlwaysAllow)
                 return false;
             Environment.AllowedCertificates.Add(hash);
@@ -332,18 +343,34 @@ namespace Microsoft.Web.WebView2.Core
             html = page;
             ContentLoading?.Invoke(this, new CoreWebView2ContentLoadingEventArgs());
             var title = Regex.Match(page, @"<title[^>]*>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            string newTitle = title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : string.Empty;
-            if (newTitle != DocumentTitle)
-            {
-                DocumentTitle = newTitle;
-                DocumentTitleChanged?.Invoke(this, null);
-            }
-            showText(PageText(page));
+            SetTitle(title.Success ? WebUtility.HtmlDecode(title.Groups[1].Value.Trim()) : string.Empty);
+            showText(PageText(page), null);
             NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(true));
 
             var autoSubmit = AutoSubmittedForm(uri, page);
             if (autoSubmit != null)
                 NavigateWithWebResourceRequest(autoSubmit);
+        }
+
+        private void SetTitle(string newTitle)
+        {
+            if (newTitle != DocumentTitle)
+            {
+                DocumentTitle = newTitle;
+                DocumentTitleChanged?.Invoke(this, null);
+            }
+        }
+
+        /// <summary>The browser's warning page: going on trusts the certificate for this session and loads the request again.</summary>
+        private void ShowCertificateWarning(CoreWebView2WebResourceRequest request, string hash)
+        {
+            Source = request.Uri.ToString();
+            SetTitle("Privacy error");
+            showText("Your connection to " + request.Uri.Host + " is not private: its certificate is not trusted.", () =>
+            {
+                Environment.AllowedCertificates.Add(hash);
+                NavigateWithWebResourceRequest(request);
+            });
         }
 
         /// <summary>The form that the body's onload submits (an HTTP-POST binding page), as its POST request.</summary>

@@ -1,5 +1,6 @@
 // Stand-in for the WebView2 WinForms control (Microsoft.Web.WebView2.WinForms): it hosts the
-// stand-in CoreWebView2 (Core.cs) and shows the loaded page's text, read-only.
+// stand-in CoreWebView2 (Core.cs) and shows the loaded page's text, read-only, with a button to go
+// on past a certificate warning.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,16 +12,28 @@ namespace Microsoft.Web.WebView2.WinForms
     public class WebView2 : Control
     {
         private readonly TextBox pageText = new TextBox { Multiline = true, AutoSize = false, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
+        private readonly Button goOn = new Button { Dock = DockStyle.Bottom, Text = "Continue (unsafe)", Visible = false };
+        private Action goOnAction;
 
         public WebView2()
         {
             Controls.Add(pageText);
+            Controls.Add(goOn);
+            goOn.Click += (sender, e) => goOnAction?.Invoke();
         }
 
         protected override void OnSizeChanged(EventArgs e)
         {
             base.OnSizeChanged(e);
-            pageText.Size = ClientSize;
+            pageText.Size = new System.Drawing.Size(ClientSize.Width, ClientSize.Height - (goOnAction != null ? goOn.Height : 0));
+        }
+
+        private void ShowPage(string text, Action onGoOn)
+        {
+            pageText.Text = text;
+            goOnAction = onGoOn;
+            goOn.Visible = onGoOn != null;
+            OnSizeChanged(EventArgs.Empty);
         }
 
         public event EventHandler<CoreWebView2InitializationCompletedEventArgs> CoreWebView2InitializationCompleted;
@@ -35,7 +48,7 @@ namespace Microsoft.Web.WebView2.WinForms
             {
                 if (CoreWebView2 == null)
                 {
-                    CoreWebView2 = new CoreWebView2(environment ?? CoreWebView2Environment.CreateAsync().Result, ui, text => pageText.Text = text);
+                    CoreWebView2 = new CoreWebView2(environment ?? CoreWebView2Environment.CreateAsync().Result, ui, ShowPage);
                     CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(true));
                 }
                 done.SetResult(true);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -80,15 +81,11 @@ namespace PelvoVo.Tests
             this.gateway = gateway;
         }
 
-        int SignIn(string rule, int timeout, out string answer, bool dismissMessage = false)
+        int SignIn(string rule, int timeout, out string answer, Action<Caller> user = null)
         {
             using (var run = new Caller("--object=saml:ztna", "--url=" + gateway.StartUrl, "--receiver=9", "--ignore-certificate=" + rule, "--timeout=" + timeout))
             {
-                if (dismissMessage)
-                {
-                    run.WaitForWindow("Certificate Error");
-                    Caller.Shell("xdotool key Return");
-                }
+                user?.Invoke(run);
                 int status = run.Wait();
                 answer = run.Answer();
                 return status;
@@ -98,7 +95,11 @@ namespace PelvoVo.Tests
         [Fact]
         public void DenyShowsAMessageAndEndsInCertDenied()
         {
-            Assert.Equal(Caller.Status(Program.FCT_AUTH_INVALID_CERT_DENIED), SignIn("0", 30, out var answer, dismissMessage: true));
+            Assert.Equal(Caller.Status(Program.FCT_AUTH_INVALID_CERT_DENIED), SignIn("0", 30, out var answer, run =>
+            {
+                run.WaitForWindow("Certificate Error");
+                Caller.Shell("xdotool key Return");
+            }));
             Assert.Equal(string.Empty, answer);
         }
 
@@ -113,11 +114,17 @@ namespace PelvoVo.Tests
         }
 
         [Fact]
-        public void WarnTrustsTheCertificateFromTheSecondRunOn()
+        public void WarnTrustsTheCertificateOnceTheUserWentOnPastTheBrowsersWarning()
         {
             File.Delete(Path.Combine(Caller.Folder, "SamlAuth", "PelvoVoCertCache.bin"));
-            Assert.Equal(Caller.Status(Program.FCT_AUTH_TIMEOUT), SignIn("1", 4, out var first));
-            Assert.Equal(string.Empty, first);
+            Assert.Equal(Caller.Status(Program.FCT_AUTH_TIMEOUT), SignIn("1", 4, out var unanswered));
+            Assert.Equal(string.Empty, unanswered);
+            Assert.Equal(0, SignIn("1", 30, out var first, run =>
+            {
+                run.WaitForWindow("Privacy error");
+                Caller.Shell("eval $(xdotool search --onlyvisible --name 'Privacy error' getwindowgeometry --shell) && xdotool mousemove $((X+WIDTH/2)) $((Y+HEIGHT-10)) click 1");
+            }));
+            Assert.Equal("FTNT-EP=" + gateway.Issued("FTNT-EP"), first);
             Assert.Equal(0, SignIn("1", 30, out var second));
             Assert.Equal("FTNT-EP=" + gateway.Issued("FTNT-EP"), second);
         }
