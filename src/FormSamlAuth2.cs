@@ -63,7 +63,7 @@ namespace PelvoVo
             if (Program.DeleteCookies)
             {
                 ClearIgnoredCerts();
-                WebViewAuth.CoreWebView2.CookieManager.DeleteAllCookies();
+                WebViewAuth.CoreWebView2?.CookieManager.DeleteAllCookies();
             }
 
             Environment.Exit(exitCode);

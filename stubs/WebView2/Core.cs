@@ -38,15 +38,17 @@ namespace Microsoft.Web.WebView2.Core
         internal CookieContainer Cookies = new CookieContainer();
         internal readonly HashSet<string> AllowedCertificates = new HashSet<string>();
         internal readonly bool IgnoreCertificateErrors;
+        internal readonly string UserDataFolder;
 
-        private CoreWebView2Environment(CoreWebView2EnvironmentOptions options)
+        private CoreWebView2Environment(string userDataFolder, CoreWebView2EnvironmentOptions options)
         {
+            UserDataFolder = userDataFolder;
             IgnoreCertificateErrors = options != null && options.AdditionalBrowserArguments.Contains("--ignore-certificate-errors");
         }
 
         public static Task<CoreWebView2Environment> CreateAsync(string browserExecutableFolder = null, string userDataFolder = null, CoreWebView2EnvironmentOptions options = null)
         {
-            return Task.FromResult(new CoreWebView2Environment(options));
+            return Task.FromResult(new CoreWebView2Environment(userDataFolder, options));
         }
 
         public CoreWebView2WebResourceRequest CreateWebResourceRequest(string uri, string Method, Stream postData, string Headers)

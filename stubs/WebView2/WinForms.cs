@@ -48,7 +48,20 @@ namespace Microsoft.Web.WebView2.WinForms
             {
                 if (CoreWebView2 == null)
                 {
-                    CoreWebView2 = new CoreWebView2(environment ?? CoreWebView2Environment.CreateAsync().Result, ui, ShowPage);
+                    environment = environment ?? CoreWebView2Environment.CreateAsync().Result;
+                    try
+                    {
+                        // The browser keeps its profile in the user data folder and cannot start without it.
+                        if (environment.UserDataFolder != null)
+                            System.IO.Directory.CreateDirectory(environment.UserDataFolder);
+                    }
+                    catch (Exception e)
+                    {
+                        CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(false));
+                        done.SetException(e);
+                        return;
+                    }
+                    CoreWebView2 = new CoreWebView2(environment, ui, ShowPage);
                     CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(true));
                 }
                 done.SetResult(true);

@@ -55,6 +55,28 @@ namespace PelvoVo.Tests
             }
         }
 
+        [Fact]
+        public void ABrowserThatCannotStartEndsTheRunAtOnceWithTheCookiesDeleted()
+        {
+            var profile = Path.Combine(Caller.Folder, "SamlAuth", "ztna");
+            if (Directory.Exists(profile))
+                Directory.Delete(profile, true);
+            Directory.CreateDirectory(Path.GetDirectoryName(profile));
+            File.WriteAllText(profile, "a file where the browser's profile folder belongs");
+            try
+            {
+                using (var run = new Caller("--object=saml:ztna", "--url=" + gateway.StartUrl, "--receiver=9", "--delete-cookies", "--timeout=4"))
+                {
+                    Assert.Equal(Caller.Status(Program.FCT_AUTH_UNKNOWN), run.Wait());
+                    Assert.Equal(string.Empty, run.Answer());
+                }
+            }
+            finally
+            {
+                File.Delete(profile);
+            }
+        }
+
         [Theory]
         [InlineData("<input name=\"SAMLResponse\" value=\"a+b&amp;c\"><input name=\"RelayState\" value=\"r/s\">", "SAMLResponse=a%2Bb%26c&RelayState=r%2Fs")]
         [InlineData("<input name=\"SAMLResponse\" value=\"abc\">", "")]
