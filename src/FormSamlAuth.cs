@@ -119,7 +119,7 @@ namespace PelvoVo
             webpage = webpage.Replace("{1}", host);
             webpage = webpage.Replace("{2}", SamlAuthContinueUrl);
             webpage = webpage.Replace("{3}", TextLineBreak2HtmlLineBreak(SslPolicyErrors));
-            webpage = webpage.Replace("{4}", TextLineBreak2HtmlLineBreak(CertificateString));
+            webpage = webpage.Replace("{4}", TextLineBreak2HtmlLineBreak(WebUtility.HtmlEncode(CertificateString)));
             webBrowserInvalidCert.DocumentText = webpage;
         }
 
