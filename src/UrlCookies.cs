@@ -19,10 +19,9 @@ namespace PelvoVo
 
             IntPtr lpCacheEntry = Marshal.AllocHGlobal((int)CachEntryInfoBufferSize);
             IntPtr hEnumCookie = Api.FindFirstUrlCacheEntryW("Cookie:", lpCacheEntry, ref CachEntryInfoBufferSize);
-            // When there are no entries the buffer allocated above is returned without being
-            // freed.
             if(hEnumCookie == IntPtr.Zero)
             {
+                Marshal.FreeHGlobal(lpCacheEntry);
                 return sRet.ToArray();
             }
 
@@ -38,6 +37,7 @@ namespace PelvoVo
             }
             while (Api.FindNextUrlCacheEntryW(hEnumCookie, lpCacheEntry, ref CachEntryInfoBufferSize));
 
+            Api.FindCloseUrlCache(hEnumCookie);
             Marshal.FreeHGlobal(lpCacheEntry);
             return sRet.ToArray();
         }

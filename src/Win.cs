@@ -86,6 +86,9 @@ namespace PelvoVo
             [DllImport("wininet", CharSet = CharSet.Unicode, SetLastError = true)]
             public static extern bool FindNextUrlCacheEntryW(IntPtr hEnumHandle, IntPtr lpNextCacheEntryInfo, ref uint lpcbCacheEntryInfo);
 
+            [DllImport("wininet", SetLastError = true)]
+            public static extern bool FindCloseUrlCache(IntPtr hEnumHandle);
+
             [DllImport("wininet", EntryPoint = "DeleteUrlCacheEntryW", CharSet = CharSet.Unicode, SetLastError = true)]
             public static extern bool DeleteUrlCacheEntry(string lpszUrlName);
         }

@@ -120,4 +120,5 @@ void *FindFirstUrlCacheEntryW(const WCHAR *pattern, void *entry, DWORD *size)
 }
 
 BOOL FindNextUrlCacheEntryW(void *handle, void *entry, DWORD *size) { return 0; }
+BOOL FindCloseUrlCache(void *handle) { return 1; }
 BOOL DeleteUrlCacheEntryW(const WCHAR *url) { return 0; }
