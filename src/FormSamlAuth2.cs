@@ -243,6 +243,7 @@ namespace PelvoVo
             html = html.Replace("\\u003C", "<");
             html = html.Replace("\\n", "\n");
             html = html.Replace("\\\"", "\"");
+            html = html.Replace("\\\\", "\\");
 
             return html;
         }

@@ -117,8 +117,9 @@ namespace PelvoVo
 
                 if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(tokenid))
                 {
-                    // The values go into the JSON without escaping, so a quote in either value
-                    // would break the JSON.
+                    // Backslashes and quotes in the values are escaped for the JSON.
+                    username = username.Replace("\\", "\\\\").Replace("\"", "\\\"");
+                    tokenid = tokenid.Replace("\\", "\\\\").Replace("\"", "\\\"");
                     result = "{\"username\": \"" + username + "\", \"tokenid\" : \"" + tokenid + "\"}";
                 }
             }
