@@ -435,9 +435,11 @@ namespace PelvoVo
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
             request.Timeout = 5000;
             request.CookieContainer = new CookieContainer();
-            StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream());
-            string webHtml = sr.ReadToEnd();
-            webBrowserAuth.DocumentText = webHtml;
+            using (StreamReader sr = new StreamReader(request.GetResponse().GetResponseStream()))
+            {
+                string webHtml = sr.ReadToEnd();
+                webBrowserAuth.DocumentText = webHtml;
+            }
         }
 
         void AuthPostRequest(string url, string formData)
@@ -497,7 +499,7 @@ namespace PelvoVo
                 if (Program.AuthObject.StartsWith("saml:ipsecvpn:"))
                 {
                     string username = Program.AuthObject.Substring("saml:ipsecvpn:".Length);
-                    string formdata = "UID=" + username;
+                    string formdata = "UID=" + WebUtility.UrlEncode(username);
                     AuthPostRequest(Program.Url, formdata);
                 }
                 else if (Program.AuthObject == "saml:sslvpn")

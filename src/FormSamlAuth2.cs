@@ -494,7 +494,7 @@ namespace PelvoVo
                 // Ejemplo: saml:ipsecvpn:usuario@dominio
 
                 string UID = Program.AuthObject.Substring("saml:ipsecvpn:".Length);
-                string UIDBody = "UID=" + UID;
+                string UIDBody = "UID=" + System.Net.WebUtility.UrlEncode(UID);
                 var postData = System.Text.Encoding.UTF8.GetBytes(UIDBody);
 
                 mr = CW.Environment.CreateWebResourceRequest(
