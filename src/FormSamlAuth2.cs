@@ -151,6 +151,7 @@ namespace PelvoVo
             catch (Exception ex)
             {
                 Log.Write("[Error] Initialize WebView2: {0}", ex.Message);
+                ExitApp(Program.FCT_AUTH_PROVIDER_NOTREADY);
             }
         }
         #endregion 
