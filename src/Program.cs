@@ -183,8 +183,7 @@ namespace PelvoVo
         {
             using (MD5 md5 = System.Security.Cryptography.MD5.Create())
             {
-                byte[] hashBytes = md5.ComputeHash(inputBytes);
-                return hashBytes;
+                return md5.ComputeHash(inputBytes);
             }
         }
 
@@ -207,8 +206,7 @@ namespace PelvoVo
                     using (ICryptoTransform encryptor = aesAlg.CreateEncryptor(hash, iv))
                     {
                         byte[] encrypted = encryptor.TransformFinalBlock(input, 0, input.Length);
-                        byte[] encryptedResult = iv.Concat(encrypted).ToArray();
-                        return encryptedResult;
+                        return iv.Concat(encrypted).ToArray();
                     }
                 }
             }
@@ -233,8 +231,7 @@ namespace PelvoVo
             {
                 using (ICryptoTransform decryptor = aesAlg.CreateDecryptor(hash, iv))
                 {
-                    byte[] decrypted = decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
-                    return decrypted;
+                    return decryptor.TransformFinalBlock(encrypted, 0, encrypted.Length);
                 }
             }
         }
@@ -243,16 +240,14 @@ namespace PelvoVo
         {
             var buffer = System.Text.Encoding.UTF8.GetBytes(input);
             var encrypted = Program.EncryptData(buffer, key);
-            var encode = Convert.ToBase64String(encrypted);
-            return encode;
+            return Convert.ToBase64String(encrypted);
         }
 
         public static string DecryptString(string input, byte[] key)
         {
             var bytes = Convert.FromBase64String(input);
             var decrypted = Program.DecryptData(bytes, key);
-            string decode = System.Text.Encoding.UTF8.GetString(decrypted);
-            return decode;
+            return System.Text.Encoding.UTF8.GetString(decrypted);
         }
 
         /// <summary>
@@ -290,7 +285,7 @@ namespace PelvoVo
             {
                 // uint.Parse throws on a non-numeric Receiver; the catch below then leaves the
                 // return value at FCT_AUTH_UNKNOWN.
-                IntPtr hSharedMemFile = Win.Api.MapViewOfFile(new IntPtr((long)uint.Parse(Receiver)), Win.Api.FILE_MAP_WRITE, 0/*sh*/, 0/*sl*/, IntPtr.Zero);
+                IntPtr hSharedMemFile = Win.Api.MapViewOfFile(new IntPtr(uint.Parse(Receiver)), Win.Api.FILE_MAP_WRITE, 0/*sh*/, 0/*sl*/, IntPtr.Zero);
                 if (hSharedMemFile == IntPtr.Zero)
                 {
                     rc = FCT_AUTH_CHANNEL_NOTREADY;
@@ -310,7 +305,7 @@ namespace PelvoVo
             }
             catch (Exception e)
             {
-                Log.Write("WriteResult failed: {0}", e.Message.ToString());
+                Log.Write("WriteResult failed: {0}", e.Message);
             }
             return rc;
         }
