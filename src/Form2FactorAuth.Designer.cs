@@ -64,7 +64,7 @@ namespace PelvoVo
 		{
 			var exit_code = Program.FCT_AUTH_SUCCEED;
 			var hMap = Win.Api.MapViewOfFile(new System.IntPtr(uint.Parse(Program.Receiver)),
-				2, //FILE_MAP_WRITE
+				Win.Api.FILE_MAP_WRITE,
 				0, 0, System.IntPtr.Zero);
 			if (hMap == System.IntPtr.Zero)
 			{

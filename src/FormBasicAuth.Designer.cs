@@ -210,7 +210,7 @@ namespace PelvoVo
 		{
 			var exit_code = Program.FCT_AUTH_SUCCEED;
 			var hMap = Win.Api.MapViewOfFile(new IntPtr(uint.Parse(Program.Receiver)),
-				2, //FILE_MAP_WRITE
+				Win.Api.FILE_MAP_WRITE,
 				0, 0, IntPtr.Zero);
 			if (hMap == IntPtr.Zero)
 			{
