@@ -285,8 +285,7 @@ namespace PelvoVo
 
 		private void listViewCertificate_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{
-			var allowCheck = AllowChangeCheckStatus;
-			if(allowCheck)
+			if(AllowChangeCheckStatus)
 			{
 				return;
 			}

@@ -513,7 +513,7 @@ namespace PelvoVo
             }
             catch(Exception ex)
             {
-                Log.Write("Program.FCT_AUTH_UNKNOWN->{0}", ex.Message.ToString());
+                Log.Write("Program.FCT_AUTH_UNKNOWN->{0}", ex.Message);
                 ExitApp(Program.FCT_AUTH_UNKNOWN);
             }
         }

@@ -196,7 +196,7 @@ namespace PelvoVo
             }
             catch (Exception ex)
             {
-                Log.Write("[Error] StartSamlAuth: {0}", ex.Message.ToString());
+                Log.Write("[Error] StartSamlAuth: {0}", ex.Message);
                 ExitApp(Program.FCT_AUTH_UNKNOWN);
             }
         }
@@ -375,7 +375,7 @@ namespace PelvoVo
         #region private void CoreWebView2_ContentLoading(object sender, CoreWebView2ContentLoadingEventArgs e)
         private void CoreWebViewAuth_ContentLoading(object sender, CoreWebView2ContentLoadingEventArgs e)
         {
-            string url = (sender as CoreWebView2).Source.ToString();
+            string url = (sender as CoreWebView2).Source;
             Log.Write("CoreWebViewAuth_ContentLoading Url={0}", url);
 
             if (!ReportingCertificateError)
@@ -402,7 +402,7 @@ namespace PelvoVo
         private async void CoreWebViewAuth_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             CoreWebView2 cw = sender as CoreWebView2;
-            string url = cw.Source.ToString();
+            string url = cw.Source;
             Log.Write("CoreWebViewAuth_NavigationCompleted Url={0}", url);
 
             // The user went on past the browser's warning for this certificate: trust it from now on

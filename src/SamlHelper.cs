@@ -13,7 +13,6 @@ namespace PelvoVo
         /// </summary>
         private static string GetValueOfName(string html, string name)
         {
-            string value = string.Empty;
             int valueStart, valueEnd;
 
             int nameStart = html.IndexOf(name);
@@ -53,7 +52,7 @@ namespace PelvoVo
             }
             catch (Exception e)
             {
-                Log.Write("[Error] GetSamlResponse: {0}", e.Message.ToString());
+                Log.Write("[Error] GetSamlResponse: {0}", e.Message);
             }
 
             return string.Empty;
@@ -125,7 +124,7 @@ namespace PelvoVo
             }
             catch (Exception e)
             {
-                Log.Write("[Error] GetUsernameAndTokenId: {0}", e.Message.ToString());
+                Log.Write("[Error] GetUsernameAndTokenId: {0}", e.Message);
             }
 
             return result;
