@@ -20,7 +20,7 @@ namespace PelvoVo
     {
         private const string SamlAuthContinueUrl = "www.fct-saml-auth-using-webbrowser.com/continue";
         private const string SamlAuthFinishPage = "/remote/saml/login";
-        private const string DialgClassName = "#32770";
+        private const string DialogClassName = "#32770";
         private Thread KillWarningDialogThread;
         private Timer CountdownTimer;
         private Timer InvalidCertTimer;
@@ -315,9 +315,9 @@ namespace PelvoVo
             int pid = Process.GetCurrentProcess().Id;
             while (true)
             {
-                for (IntPtr hDlg = Win.Api.FindWindowEx(IntPtr.Zero, IntPtr.Zero, DialgClassName, null);
+                for (IntPtr hDlg = Win.Api.FindWindowEx(IntPtr.Zero, IntPtr.Zero, DialogClassName, null);
                         hDlg != IntPtr.Zero;
-                        hDlg = Win.Api.FindWindowEx(IntPtr.Zero, hDlg, DialgClassName, null))
+                        hDlg = Win.Api.FindWindowEx(IntPtr.Zero, hDlg, DialogClassName, null))
                 {
                     uint pid1 = 0;
 
@@ -415,10 +415,10 @@ namespace PelvoVo
                     return;
                 }
                 this.Hide();
-                var Width = Screen.PrimaryScreen.Bounds.Width;
-                var Height = Screen.PrimaryScreen.Bounds.Height;
-                this.Left = (Width - this.ClientSize.Width) / 2;
-                this.Top = (Height - this.ClientSize.Height) / 2;
+                var screenWidth = Screen.PrimaryScreen.Bounds.Width;
+                var screenHeight = Screen.PrimaryScreen.Bounds.Height;
+                this.Left = (screenWidth - this.ClientSize.Width) / 2;
+                this.Top = (screenHeight - this.ClientSize.Height) / 2;
                 base.Show();
                 this.TopMost = true;
                 Program.BringWindowToTop(this.Handle);

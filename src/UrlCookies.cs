@@ -12,13 +12,13 @@ namespace PelvoVo
         public static string[] GetAll()
         {
             List<string> sRet = new List<string>();
-            UInt32 CachEntryInfoBufferSize = 0;
+            UInt32 CacheEntryInfoBufferSize = 0;
             // The first call is only a size probe: with a null buffer it fills in the required
             // byte count.
-            Api.FindFirstUrlCacheEntryW("Cookie:", IntPtr.Zero, ref CachEntryInfoBufferSize);
+            Api.FindFirstUrlCacheEntryW("Cookie:", IntPtr.Zero, ref CacheEntryInfoBufferSize);
 
-            IntPtr lpCacheEntry = Marshal.AllocHGlobal((int)CachEntryInfoBufferSize);
-            IntPtr hEnumCookie = Api.FindFirstUrlCacheEntryW("Cookie:", lpCacheEntry, ref CachEntryInfoBufferSize);
+            IntPtr lpCacheEntry = Marshal.AllocHGlobal((int)CacheEntryInfoBufferSize);
+            IntPtr hEnumCookie = Api.FindFirstUrlCacheEntryW("Cookie:", lpCacheEntry, ref CacheEntryInfoBufferSize);
             if(hEnumCookie == IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(lpCacheEntry);
@@ -30,12 +30,12 @@ namespace PelvoVo
                 var strCache = Marshal.PtrToStringUni(((Api.INTERNET_CACHE_ENTRY_INFOW)Marshal.PtrToStructure(lpCacheEntry, typeof(Api.INTERNET_CACHE_ENTRY_INFOW))).lpszSourceUrlName);
                 sRet.Add(strCache);
 
-                // adjust buffer size if neccessary
-                CachEntryInfoBufferSize = 0;
-                Api.FindNextUrlCacheEntryW(hEnumCookie, IntPtr.Zero, ref CachEntryInfoBufferSize);
-                lpCacheEntry = Marshal.ReAllocHGlobal(lpCacheEntry, (IntPtr)CachEntryInfoBufferSize);
+                // adjust buffer size if necessary
+                CacheEntryInfoBufferSize = 0;
+                Api.FindNextUrlCacheEntryW(hEnumCookie, IntPtr.Zero, ref CacheEntryInfoBufferSize);
+                lpCacheEntry = Marshal.ReAllocHGlobal(lpCacheEntry, (IntPtr)CacheEntryInfoBufferSize);
             }
-            while (Api.FindNextUrlCacheEntryW(hEnumCookie, lpCacheEntry, ref CachEntryInfoBufferSize));
+            while (Api.FindNextUrlCacheEntryW(hEnumCookie, lpCacheEntry, ref CacheEntryInfoBufferSize));
 
             Api.FindCloseUrlCache(hEnumCookie);
             Marshal.FreeHGlobal(lpCacheEntry);
