@@ -43,7 +43,7 @@ namespace PelvoVo
 
             ShowWindowTimer = new System.Windows.Forms.Timer();
             ShowWindowTimer.Tick += new EventHandler(this.ShowWindowTimer_Tick);
-            Restartimer(ShowWindowTimer, 3000);
+            RestartTimer(ShowWindowTimer, 3000);
 
             CountdownTimer = new System.Windows.Forms.Timer();
             CountdownTimer.Interval = 1000;
@@ -83,10 +83,10 @@ namespace PelvoVo
         /// <summary>
         /// Reinicio del temporizador indicado 
         /// </summary>
-        #region private void Restartimer(System.Windows.Forms.Timer timer, int interval)
-        private void Restartimer(System.Windows.Forms.Timer timer, int interval)
+        #region private void RestartTimer(System.Windows.Forms.Timer timer, int interval)
+        private void RestartTimer(System.Windows.Forms.Timer timer, int interval)
         {
-            Log.Write("Restartimer interval={0}", interval);
+            Log.Write("RestartTimer interval={0}", interval);
             timer.Stop();
             timer.Interval = interval;
             timer.Start();
@@ -145,8 +145,8 @@ namespace PelvoVo
                 // All browser columns are isolated from another browser environment, with their own browser cache.
                 CoreWebView2EnvironmentOptions EnvOptions = new CoreWebView2EnvironmentOptions(additionalBrowserArguments, null, null, false);
                 var GaldaviaClientSamlAuthStoreFolder = Program.GetForticlientSamlAuthStoreFolder(Program.GetObjectType(Program.AuthObject));
-                var Environment = await CoreWebView2Environment.CreateAsync(null, GaldaviaClientSamlAuthStoreFolder, EnvOptions);
-                await WebViewAuth.EnsureCoreWebView2Async(Environment);
+                var environment = await CoreWebView2Environment.CreateAsync(null, GaldaviaClientSamlAuthStoreFolder, EnvOptions);
+                await WebViewAuth.EnsureCoreWebView2Async(environment);
             }
             catch (Exception ex)
             {
@@ -238,7 +238,7 @@ namespace PelvoVo
         /// <summary>
         /// Gestión de eventos 
         /// </summary>
-        #region Evento CoreWebView2_FrameContentLoading
+        #region Auth responses
         private string JsonDeserializeHtml(string html)
         {
             html = html.Replace("\\u003C", "<");
@@ -372,7 +372,7 @@ namespace PelvoVo
         /// <summary>
         /// Gestión de eventos 
         /// </summary>
-        #region private void CoreWebView2_ContentLoading(object sender, CoreWebView2ContentLoadingEventArgs e)
+        #region private void CoreWebViewAuth_ContentLoading(object sender, CoreWebView2ContentLoadingEventArgs e)
         private void CoreWebViewAuth_ContentLoading(object sender, CoreWebView2ContentLoadingEventArgs e)
         {
             string url = (sender as CoreWebView2).Source;
@@ -390,7 +390,7 @@ namespace PelvoVo
             
             if (!IsMainWindowVisible())
             {
-                Restartimer(ShowWindowTimer, 2000);
+                RestartTimer(ShowWindowTimer, 2000);
             }
         }
         #endregion 
@@ -398,7 +398,7 @@ namespace PelvoVo
         /// <summary>
         /// Evento 
         /// </summary>
-        #region private async void CoreWebView2_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
+        #region private async void CoreWebViewAuth_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         private async void CoreWebViewAuth_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
             CoreWebView2 cw = sender as CoreWebView2;
@@ -439,7 +439,7 @@ namespace PelvoVo
 
             if (!IsMainWindowVisible())
             {
-                Restartimer(ShowWindowTimer, 1000);
+                RestartTimer(ShowWindowTimer, 1000);
             }
 
             ReportingCertificateError = false;
@@ -473,7 +473,7 @@ namespace PelvoVo
                         PendingCertHash = ServerCertHash;
                         PendingCertUrl = e.RequestUri;
                         e.Action = CoreWebView2ServerCertificateErrorAction.Default;
-                        Restartimer(ShowWindowTimer, 1000);
+                        RestartTimer(ShowWindowTimer, 1000);
                     }
                     break;
             }
@@ -488,7 +488,7 @@ namespace PelvoVo
         {
             Log.Write("StartSamlAuth Url={0}", Program.Url);
             CoreWebView2 CW = WebViewAuth.CoreWebView2;
-            CoreWebView2WebResourceRequest mr;
+            CoreWebView2WebResourceRequest request;
 
             if (Program.AuthObject.StartsWith("saml:ipsecvpn:"))
             {
@@ -498,7 +498,7 @@ namespace PelvoVo
                 string UIDBody = "UID=" + System.Net.WebUtility.UrlEncode(UID);
                 var postData = System.Text.Encoding.UTF8.GetBytes(UIDBody);
 
-                mr = CW.Environment.CreateWebResourceRequest(
+                request = CW.Environment.CreateWebResourceRequest(
                     Program.Url,
                     "POST",
                     new MemoryStream(postData),
@@ -507,14 +507,14 @@ namespace PelvoVo
             }
             else
             {
-                mr = CW.Environment.CreateWebResourceRequest(
+                request = CW.Environment.CreateWebResourceRequest(
                     Program.Url,
                     "GET",
                     null,
                     ""
                 );
             }
-            CW.NavigateWithWebResourceRequest(mr);
+            CW.NavigateWithWebResourceRequest(request);
         }
         #endregion 
 
@@ -533,9 +533,9 @@ namespace PelvoVo
                 text += "[" + WebViewAuth.CoreWebView2.DocumentTitle + "]";
             }
 
-            string signular_plural = Program.Timeout > 1 ? "s" : "";
+            string plural = Program.Timeout > 1 ? "s" : "";
 
-            text += " (" + Convert.ToString(Program.Timeout) + " second" + signular_plural + ")";
+            text += " (" + Convert.ToString(Program.Timeout) + " second" + plural + ")";
 
             this.Text = text;
         }
@@ -599,7 +599,7 @@ namespace PelvoVo
         {
             this.SuspendLayout();
             // 
-            // FormAuth2
+            // FormSamlAuth2
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(12F, 25F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
