@@ -10,12 +10,12 @@ namespace PelvoVo
 			this.InitializeComponent();
 			this.Icon = PelvoVo.Properties.Resources.logo;
 
-			var logoImg = new System.Windows.Forms.PictureBox();
-			this.Controls.Add(logoImg);
-			logoImg.SizeMode = System.Windows.Forms.PictureBoxSizeMode.AutoSize;
-			logoImg.Image = PelvoVo.Properties.Resources.tokencode;
-			logoImg.Location = new System.Drawing.Point(this.labelToken.Left, this.labelToken.Top);
-			this.labelToken.Location = new System.Drawing.Point(logoImg.Right + 1, logoImg.Top + (logoImg.Height - this.labelToken.Height) / 2);
+			var tokenCodeImg = new System.Windows.Forms.PictureBox();
+			this.Controls.Add(tokenCodeImg);
+			tokenCodeImg.SizeMode = System.Windows.Forms.PictureBoxSizeMode.AutoSize;
+			tokenCodeImg.Image = PelvoVo.Properties.Resources.tokencode;
+			tokenCodeImg.Location = new System.Drawing.Point(this.labelToken.Left, this.labelToken.Top);
+			this.labelToken.Location = new System.Drawing.Point(tokenCodeImg.Right + 1, tokenCodeImg.Top + (tokenCodeImg.Height - this.labelToken.Height) / 2);
 
 			var panel = new System.Windows.Forms.Panel {
 				Top = buttonOk.Top - (ClientSize.Height - buttonOk.Bottom),
@@ -73,8 +73,8 @@ namespace PelvoVo
 			}
 			else
 			{
-				var password = System.Text.Encoding.UTF8.GetBytes(Program.Receiver);
-				var data = Program.EncryptString(this.textBoxToken.Text, password);
+				var key = System.Text.Encoding.UTF8.GetBytes(Program.Receiver);
+				var data = Program.EncryptString(this.textBoxToken.Text, key);
 				var data_buffer = System.Text.Encoding.UTF8.GetBytes(data);
 				System.Runtime.InteropServices.Marshal.Copy(data_buffer, 0, hMap, data_buffer.Length);
 				Win.Api.UnmapViewOfFile(hMap);

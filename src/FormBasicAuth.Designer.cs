@@ -18,10 +18,10 @@ namespace PelvoVo
 			foreach(System.Windows.Forms.ColumnHeader columnHeader in listView.Columns)
 			{
 				listView.AutoResizeColumn(columnHeader.Index, System.Windows.Forms.ColumnHeaderAutoResizeStyle.ColumnContent);
-				var w1 = columnHeader.Width;
+				var contentWidth = columnHeader.Width;
 				listView.AutoResizeColumn(columnHeader.Index, System.Windows.Forms.ColumnHeaderAutoResizeStyle.HeaderSize);
-				var w2 = columnHeader.Width;
-				columnHeader.Width = Math.Max(w1, w2);
+				var headerWidth = columnHeader.Width;
+				columnHeader.Width = Math.Max(contentWidth, headerWidth);
 			}
 		}
 
@@ -43,8 +43,8 @@ namespace PelvoVo
 
 		private void FillCertificates()
 		{
-			var list1 = Program.GetCertificates(System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
-			foreach (var cert in list1)
+			var currentUserCertificates = Program.GetCertificates(System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser);
+			foreach (var cert in currentUserCertificates)
 			{
 				var item = new System.Windows.Forms.ListViewItem("User");
 				item.SubItems.Add(Program.ExtractCertificateCN(cert.Subject));
@@ -54,8 +54,8 @@ namespace PelvoVo
 				this.listViewCertificate.Items.Add(item);
 			}
 
-			var list2 = Program.GetCertificates(System.Security.Cryptography.X509Certificates.StoreLocation.LocalMachine);
-			foreach (var cert in list2)
+			var localMachineCertificates = Program.GetCertificates(System.Security.Cryptography.X509Certificates.StoreLocation.LocalMachine);
+			foreach (var cert in localMachineCertificates)
 			{
 				var item = new System.Windows.Forms.ListViewItem("Computer");
 				item.SubItems.Add(Program.ExtractCertificateCN(cert.Subject));
@@ -113,10 +113,10 @@ namespace PelvoVo
 					Dock = System.Windows.Forms.DockStyle.None,
 				};
 				this.Controls.Add(panel);
-				var tt = buttonOk.Top;
+				var buttonOkTop = buttonOk.Top;
 				this.buttonOk.Top = panel.Top + this.textBoxPassword.Height/2;
 				this.buttonCancel.Top = panel.Top + this.textBoxPassword.Height/2;
-				this.Height += this.buttonOk.Top - tt;
+				this.Height += this.buttonOk.Top - buttonOkTop;
 			}
 			else
 			{
@@ -228,8 +228,8 @@ namespace PelvoVo
 					var json = string.Format("{{\"source\":{0},\"thumbprint\":\"{1}\"}}", (int)item.Tag, thumbprint);
 					data += json;
 				}
-				var password = System.Text.Encoding.UTF8.GetBytes(Program.Receiver);
-				data = Program.EncryptString(data, password);
+				var key = System.Text.Encoding.UTF8.GetBytes(Program.Receiver);
+				data = Program.EncryptString(data, key);
 				var data_buffer = System.Text.Encoding.UTF8.GetBytes(data);
 				System.Runtime.InteropServices.Marshal.Copy(data_buffer, 0, hMap, data_buffer.Length);
 				Win.Api.UnmapViewOfFile(hMap);
@@ -246,13 +246,13 @@ namespace PelvoVo
 
 		private void UpdateButtonOk()
 		{
-			var b1 = (!Program.RequireUsername
+			var userGiven = (!Program.RequireUsername
 				|| this.textBoxUser.Text.Length > 0);
-			var b2= (!Program.RequireUsername
+			var passwordGiven= (!Program.RequireUsername
 				|| this.textBoxPassword.Text.Length > 0);
-			var b3= (!Program.RequireCertificate
+			var certificateSelected= (!Program.RequireCertificate
 				|| this.listViewCertificate.SelectedIndices.Count > 0);
-			this.buttonOk.Enabled = b1 && b2 && b3;
+			this.buttonOk.Enabled = userGiven && passwordGiven && certificateSelected;
 		}
 
 		private void textBoxUser_TextChanged(object sender, System.EventArgs e)
