@@ -444,7 +444,7 @@ namespace PelvoVo
 
         void AuthPostRequest(string url, string formData)
         {
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Program.Url);
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(url);
             request.Method = "POST";
             byte[] bytes = Encoding.UTF8.GetBytes(formData);
             request.ContentType = "application/x-www-form-urlencoded";
