@@ -319,12 +319,12 @@ namespace PelvoVo
                         hDlg != IntPtr.Zero;
                         hDlg = Win.Api.FindWindowEx(IntPtr.Zero, hDlg, DialogClassName, null))
                 {
-                    uint pid1 = 0;
+                    uint dialogPid = 0;
 
-                    Win.Api.GetWindowThreadProcessId(hDlg, out pid1);
-                    if (pid1 > 0)
+                    Win.Api.GetWindowThreadProcessId(hDlg, out dialogPid);
+                    if (dialogPid > 0)
                     {
-                        if (Convert.ToInt32(pid1) == pid)
+                        if (Convert.ToInt32(dialogPid) == pid)
                         {
                             Win.Api.SendMessage(Win.Api.GetDlgItem(hDlg, 1), Win.Api.BM_CLICK, IntPtr.Zero, IntPtr.Zero);
                         }
